@@ -9,6 +9,7 @@ if (args.Length != 2)
 }
 
 using var options = new SvgOptions(null);
+options.SetupSystemFonts();
 var size = Interop.ConvertFile(args[0], args[1], options);
 Console.WriteLine($"SVG size {size.Width}x{size.Height}; PNG written to {Path.GetFullPath(args[1])}");
 return 0;
